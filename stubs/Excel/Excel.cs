@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using NPOI.SS;
 using NPOI.SS.UserModel;
 
 namespace Microsoft.Office.Interop.Excel
@@ -67,7 +68,7 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Worksheet : Range
     {
-        public Worksheet(ISheet sheet) : base(sheet, 1, 1, 65536, 256)
+        public Worksheet(ISheet sheet) : base(sheet, 1, 1, SpreadsheetVersion.EXCEL97.MaxRows, SpreadsheetVersion.EXCEL97.MaxColumns)
         {
         }
 
